@@ -256,6 +256,9 @@ namespace SpecialResults
             // Only true when BeginScene accepted the active scene with a live native device.
             if (m_painting)
             {
+                if (m_resize)
+                    Resize();
+
                 ApolloGraphics.GetApolloEngineGraphics(ApolloGraphics.Instance).DrawFinalize();
 
                 ApolloGraphics.GetApolloEngineGraphics(ApolloGraphics.Instance).ProcessFrameRequests();
