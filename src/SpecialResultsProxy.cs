@@ -106,6 +106,8 @@ namespace SpecialResults
 
                     var thread = new Thread(RunInThread);
                     m_checkRepaintThread = thread;
+                    // Set before the start, so a Dispose that comes first still stops the thread.
+                    m_threadRunning = true;
                     thread.Start();
 
                     m_bInitialized = true;
@@ -369,10 +371,6 @@ namespace SpecialResults
 
         internal unsafe void RunInThread()
         {
-            // Set by the thread itself, so StopAnimationThread only joins once the thread has
-            // started.
-            m_threadRunning = true;
-
             do
             {
                 // Polls every m_sleep milliseconds (10 by default); m_delay is the time between
