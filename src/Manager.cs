@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Resources;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
-using System.Security.Permissions;
 
 namespace SpecialResults
 {

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
-using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
-using System.Diagnostics;
 
 using DxWrapper;
 
@@ -13,8 +11,6 @@ using ISpecialResultsProxy = SpaceClaim.UserInterface.ISpecialResultsProxy;
 using GraphicsScene = SpaceClaim.UserInterface.GraphicsScene;
 using IHostWindow = SpaceClaim.UserInterface.IHostWindow;
 
-using Manager = SpecialResults.Manager;
-using Functions = SpecialResults.Functions;
 using static SpecialResults.Functions;
 
 namespace SpecialResults
