@@ -1,8 +1,6 @@
 using System;
 using System.Reflection;
 using System.Resources;
-using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 
 namespace SpecialResults
 {
@@ -27,8 +25,7 @@ namespace SpecialResults
 		{
 		}
 
-		[HandleProcessCorruptedStateExceptions]
-		protected void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		void Dispose(bool disposing)
 		{
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using System.Runtime.ExceptionServices;
 
 using DxWrapper;
 
@@ -425,7 +424,6 @@ namespace SpecialResults
         }
 
 
-        [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(Boolean disposing)
         {
             if (disposing)
