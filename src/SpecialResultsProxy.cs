@@ -44,8 +44,7 @@ namespace SpecialResults
 
         void CheckThreadStopped()
         {
-            var threadStopped = !m_threadRunning;
-            SpaceClaim.Debug.Assert(threadStopped, "threadRunning");
+            SpaceClaim.Debug.Assert(!m_threadRunning, "threadRunning");
         }
 
         void ReleaseResources()
@@ -99,11 +98,10 @@ namespace SpecialResults
                     // m_bInitialized is set only after the thread is running.
                     InitDispatcher();
 
-                    var thread = new Thread(RunInThread);
-                    m_checkRepaintThread = thread;
+                    m_checkRepaintThread = new Thread(RunInThread);
                     // Set before the start, so a Dispose that comes first still stops the thread.
                     m_threadRunning = true;
-                    thread.Start();
+                    m_checkRepaintThread.Start();
 
                     m_bInitialized = true;
                 }
@@ -219,10 +217,9 @@ namespace SpecialResults
 
             if (m_ptNativeDevice != null)
             {
-                var activeScene = m_activeScene;
-                if (activeScene == scene)
+                if (m_activeScene == scene)
                 {
-                    var rect = activeScene.ViewRect;
+                    var rect = m_activeScene.ViewRect;
                     // A size change only flags m_resize here; Resize() reads the new rect and
                     // clears the flag.
                     if (m_sizeX != rect.Width || m_sizeY != rect.Height)
@@ -267,7 +264,7 @@ namespace SpecialResults
 
         public virtual void SetLogLevel(Int32 level)
         {
-            SpecialResults.Functions.Level = (ApolloEngineManaged.LogLevel)level;
+            Level = (ApolloEngineManaged.LogLevel)level;
         }
 
 
@@ -276,8 +273,7 @@ namespace SpecialResults
 
         public virtual Byte[] GetResource(String resource)
         {
-            var bytes = Manager.m_hInstance.m_resourceManager.GetObject(resource) as Byte[];
-            return bytes;
+            return Manager.m_hInstance.m_resourceManager.GetObject(resource) as Byte[];
         }
 
         public virtual void OnStartAnimation()
@@ -393,10 +389,9 @@ namespace SpecialResults
             // Counts every repaint so the delay trace can fire on every 100th one.
             ++m_askRepaintCnt;
 
-            var scene = m_activeScene;
             // The scene may be cleared, disposed or under a performance test between the post and
             // this handler.
-            if ((scene != null) && !scene.IsDisposed && !m_activeScene.TestingPerformance)
+            if ((m_activeScene != null) && !m_activeScene.IsDisposed && !m_activeScene.TestingPerformance)
             {
                 m_activeScene.UpdateScene(SpaceClaim.UserInterface.UpdateSceneType.Manual, false, false);
             }
