@@ -6,7 +6,7 @@ namespace SpecialResults
 {
 	public sealed class Manager : IDisposable
 	{
-		internal static Manager m_hInstance;
+		internal static Manager m_instance;
 
 		internal ResourceManager m_resourceManager;
 

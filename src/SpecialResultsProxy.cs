@@ -273,7 +273,7 @@ namespace SpecialResults
 
         public virtual Byte[] GetResource(String resource)
         {
-            return Manager.m_hInstance.m_resourceManager.GetObject(resource) as Byte[];
+            return Manager.m_instance.m_resourceManager.GetObject(resource) as Byte[];
         }
 
         public virtual void OnStartAnimation()
@@ -305,8 +305,8 @@ namespace SpecialResults
 
         internal SpecialResultsProxy()
         {
-            if (Manager.m_hInstance == null)
-                Manager.m_hInstance = new Manager();
+            if (Manager.m_instance == null)
+                Manager.m_instance = new Manager();
 
             m_bInitialized = false;
 
